@@ -4,6 +4,7 @@ using MilaLia.Core.Extensions;
 using MilaLia.Core.Extensions.Data;
 using MilaLia.Core.Shared;
 using ServiceStack.Text;
+using ServiceStack;
 using MilaLia.Core;
 
 namespace MilaLia.Utilizadores.BD
