@@ -30,8 +30,7 @@ namespace AuthHubStandIn
     public AuthHubServer(int port, string apiKey)
     {
       _apiKey = apiKey;
-      var folder = Path.GetDirectoryName(typeof(AuthHubServer).Assembly.Location);
-      _directory = File.ReadAllText(Path.Combine(folder, "directory.json")).FromJson<List<Entry>>();
+      _directory = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "directory.json")).FromJson<List<Entry>>();
       _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
       _listener.Start();
       new Thread(Listen) { IsBackground = true }.Start();

@@ -11,10 +11,26 @@ namespace MembershipRolesProfiles
   internal static class Db
   {
     /// <summary>
-    /// Runs the SQL with the values as @p0, @p1, ...; gives the rows, or the count of rows changed as
-    /// the table's only cell where the SQL reads nothing.
+    /// Reads rows, with the values as @p0, @p1, ...
     /// </summary>
     public static DataTable Query(string connectionString, string sql, params object[] values)
+    {
+      var table = new DataTable();
+      Run(connectionString, sql, values, command => { using (var reader = command.ExecuteReader()) table.Load(reader); });
+      return table;
+    }
+
+    /// <summary>
+    /// Changes rows, with the values as @p0, @p1, ..., and gives how many it changed.
+    /// </summary>
+    public static int Execute(string connectionString, string sql, params object[] values)
+    {
+      var rows = 0;
+      Run(connectionString, sql, values, command => rows = command.ExecuteNonQuery());
+      return rows;
+    }
+
+    private static void Run(string connectionString, string sql, object[] values, Action<MySqlCommand> action)
     {
       using (var connection = new MySqlConnection(connectionString))
       using (var command = new MySqlCommand(sql, connection))
@@ -22,17 +38,7 @@ namespace MembershipRolesProfiles
         for (var i = 0; i < values.Length; i++)
           command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
         connection.Open();
-        var table = new DataTable();
-        using (var reader = command.ExecuteReader())
-        {
-          table.Load(reader);
-          if (reader.FieldCount == 0)
-          {
-            table.Columns.Add("RecordsAffected", typeof(int));
-            table.Rows.Add(reader.RecordsAffected);
-          }
-        }
-        return table;
+        action(command);
       }
     }
 

@@ -45,7 +45,7 @@ namespace MembershipRolesProfiles
     {
       foreach (var user in usernames)
         foreach (var role in roleNames)
-          Db.Query(_connectionString, "INSERT INTO UtilizadorNoPerfil (FK_Utilizador, FK_PerfilDaAplicacao) SELECT U.PK_Utilizador, PA.PK_PerfilDaAplicacao " +
+          Db.Execute(_connectionString, "INSERT INTO UtilizadorNoPerfil (FK_Utilizador, FK_PerfilDaAplicacao) SELECT U.PK_Utilizador, PA.PK_PerfilDaAplicacao " +
             "FROM Utilizador U, PerfilDaAplicacao PA JOIN Aplicacao A ON A.PK_Aplicacao = PA.FK_Aplicacao WHERE A.Nome = @p0 AND U.Login = @p1 AND PA.Nome = @p2",
             ApplicationName, user, role);
     }
@@ -54,7 +54,7 @@ namespace MembershipRolesProfiles
     {
       foreach (var user in usernames)
         foreach (var role in roleNames)
-          Db.Query(_connectionString, "DELETE UP " + Held + "AND U.Login = @p1 AND PA.Nome = @p2", ApplicationName, user, role);
+          Db.Execute(_connectionString, "DELETE UP " + Held + "AND U.Login = @p1 AND PA.Nome = @p2", ApplicationName, user, role);
     }
 
     private string[] Names(string sql, params object[] values)

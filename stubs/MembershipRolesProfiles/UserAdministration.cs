@@ -16,12 +16,12 @@ namespace MembershipRolesProfiles
     /// </summary>
     public void ChangePassword(string userName, string newPassword)
     {
-      Db.Query(_connectionString, "UPDATE Utilizador SET Password = @p0 WHERE Login = @p1", Db.HashPassword(newPassword), userName);
+      Db.Execute(_connectionString, "UPDATE Utilizador SET Password = @p0 WHERE Login = @p1", Db.HashPassword(newPassword), userName);
     }
 
     public void ChangeLogin(string oldLogin, string newLogin)
     {
-      Db.Query(_connectionString, "UPDATE Utilizador SET Login = @p0 WHERE Login = @p1", newLogin, oldLogin);
+      Db.Execute(_connectionString, "UPDATE Utilizador SET Login = @p0 WHERE Login = @p1", newLogin, oldLogin);
     }
   }
 }

@@ -36,7 +36,7 @@ namespace MembershipRolesProfiles
         status = MembershipCreateStatus.DuplicateUserName;
         return null;
       }
-      Db.Query(_connectionString, "INSERT INTO Utilizador (Login, Password, Email, CreatedOn) VALUES (@p0, @p1, @p2, NOW())", username, Db.HashPassword(password), email);
+      Db.Execute(_connectionString, "INSERT INTO Utilizador (Login, Password, Email, CreatedOn) VALUES (@p0, @p1, @p2, NOW())", username, Db.HashPassword(password), email);
       status = MembershipCreateStatus.Success;
       return GetUser(username, false);
     }
@@ -63,7 +63,7 @@ namespace MembershipRolesProfiles
 
     public override void UpdateUser(MembershipUser user)
     {
-      Db.Query(_connectionString, "UPDATE Utilizador SET Email = @p0 WHERE PK_Utilizador = @p1", user.Email, user.ProviderUserKey);
+      Db.Execute(_connectionString, "UPDATE Utilizador SET Email = @p0 WHERE PK_Utilizador = @p1", user.Email, user.ProviderUserKey);
     }
 
     /// <summary>
@@ -71,8 +71,8 @@ namespace MembershipRolesProfiles
     /// </summary>
     public override bool DeleteUser(string username, bool deleteAllRelatedData)
     {
-      Db.Query(_connectionString, "DELETE UtilizadorNoPerfil FROM UtilizadorNoPerfil JOIN Utilizador ON PK_Utilizador = FK_Utilizador WHERE Login = @p0", username);
-      return (int)Db.Query(_connectionString, "DELETE FROM Utilizador WHERE Login = @p0", username).Rows[0][0] > 0;
+      Db.Execute(_connectionString, "DELETE UtilizadorNoPerfil FROM UtilizadorNoPerfil JOIN Utilizador ON PK_Utilizador = FK_Utilizador WHERE Login = @p0", username);
+      return Db.Execute(_connectionString, "DELETE FROM Utilizador WHERE Login = @p0", username) > 0;
     }
 
     private MembershipUserCollection Page(string where, int pageIndex, int pageSize, out int totalRecords, params object[] values)
