@@ -6,6 +6,9 @@ namespace MembershipRolesProfiles
   {
     private readonly string _connectionString;
 
+    /// <summary>
+    /// Users are shared by every application, so the stand-in uses only the connection string.
+    /// </summary>
     public UserAdministration(string connectionString, string applicationName, int applicationVersion)
     {
       _connectionString = connectionString;
