@@ -1,5 +1,9 @@
 using System;
+using System.Linq;
+using MilaLia.Core;
+using MilaLia.Core.Shared;
 using MilaLia.Utilizadores.BD;
+using MilaLia.Utilizadores.Logs;
 using MilaLia.Utilizadores.Password;
 using Xunit;
 
@@ -27,14 +31,6 @@ namespace Security.Tests
       Assert.Null(NewModelPersister.DeSerializeModel<PasswordConfig>(key));
     }
   }
-}
-
-namespace Security.Tests
-{
-  using System.Linq;
-  using MilaLia.Core;
-  using MilaLia.Core.Shared;
-  using MilaLia.Utilizadores.Logs;
 
   public class LogsTests
   {
