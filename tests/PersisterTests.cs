@@ -4,6 +4,7 @@ using MilaLia.Core;
 using MilaLia.Core.Shared;
 using MilaLia.Utilizadores.BD;
 using MilaLia.Utilizadores.Logs;
+using Service = MilaLia.Utilizadores.Logs.Service;
 using MilaLia.Utilizadores.Password;
 using Xunit;
 
