@@ -49,7 +49,7 @@ namespace MilaLia.Core.Extensions.Data
     /// </summary>
     public static T FirstCell<T>(this DataTable table, T defaultValue)
     {
-      if (table.Rows.Count == 0 || table.Columns.Count == 0)
+      if (table.Rows.Count == 0)
         return defaultValue;
       return Convert(table.Rows[0][0], defaultValue);
     }
