@@ -18,13 +18,15 @@ namespace Security.Tests
     public void SavesLoadsOverwritesAndDeletesAModel()
     {
       var key = "model-" + Guid.NewGuid();
-      NewModelPersister.SerializeModel(new PasswordConfig { ID = "a", MinimoDigitos = 2 }, key, "tester");
+      NewModelPersister.SerializeModel(new PasswordConfig { ID = "d'Ávila", MinimoDigitos = 2 }, key, "tester");
       Assert.True(NewModelPersister.CanUse());
-      Assert.Equal(2, NewModelPersister.DeSerializeModel<PasswordConfig>(key).MinimoDigitos);
+      var inserted = NewModelPersister.DeSerializeModel<PasswordConfig>(key);
+      Assert.Equal("d'Ávila", inserted.ID);
+      Assert.Equal(2, inserted.MinimoDigitos);
 
-      NewModelPersister.SerializeModel(new PasswordConfig { ID = "b", MinimoDigitos = 3 }, key, "tester");
+      NewModelPersister.SerializeModel(new PasswordConfig { ID = "O'Neil disse \"olá\"", MinimoDigitos = 3 }, key, "tester");
       var loaded = NewModelPersister.DeSerializeModel<PasswordConfig>(key, DateTime.Now.AddDays(-1));
-      Assert.Equal("b", loaded.ID);
+      Assert.Equal("O'Neil disse \"olá\"", loaded.ID);
       Assert.Equal(3, loaded.MinimoDigitos);
       Assert.Null(NewModelPersister.DeSerializeModel<PasswordConfig>(key, DateTime.Now.AddDays(1)));
 

@@ -197,8 +197,6 @@ namespace MilaLia.Utilizadores.BD
         private static T Load<T>(string key)
         {
             var json = LoadJSON(key);
-            // The stored JSON was escaped with EscapeToSql before saving, so escaped characters
-            // come back in strings as they were escaped.
             return json.FromJson<T>();
         }
 
@@ -250,7 +248,7 @@ namespace MilaLia.Utilizadores.BD
             // here.
             UserLog = UserLog.Length > 50 ? UserLog.Substring(0, 50) : UserLog;
             SQL.X(BdItem.BdPassword, string.Format(insertQuery, DataStoreName, PkField, ModelField, TypeField, CreatedBy, CreatedOn, ModifiedBy, ModifiedOn),
-                    SQL.Parameter("key", key), SQL.Parameter("value", json.EscapeToSql())
+                    SQL.Parameter("key", key), SQL.Parameter("value", json)
                     , SQL.Parameter("valueStr", typeof(T).ToString()), SQL.Parameter("userLog", UserLog));
         }
 
@@ -267,7 +265,7 @@ namespace MilaLia.Utilizadores.BD
             // update.
             UserLog = UserLog.Length > 50 ? UserLog.Substring(0, 50) : UserLog;
             SQL.X(BdItem.BdPassword, string.Format(updateQuery, DataStoreName, ModelField, TypeField, ModifiedOn, ModifiedBy, PkField),
-                    SQL.Parameter("value", json.EscapeToSql())
+                    SQL.Parameter("value", json)
                 , SQL.Parameter("valueStr", typeof(T).ToString())
                 , SQL.Parameter("userLog", UserLog), SQL.Parameter("key", key));
         }
