@@ -29,9 +29,9 @@ namespace MilaLia.Utilizadores
       if (string.IsNullOrEmpty(value))
         return string.Empty;
 
-      // The length is clamped to the whole string and never below zero, so "abc" with length 10
-      // gives "abc". The start index is not adjusted.
-      var subLength = Math.Min(length, value.Length);
+      // The length is clamped to what is left after the start index and never below zero, so "abc"
+      // with length 10 gives "abc".
+      var subLength = Math.Min(length, value.Length - startIndex);
       if (subLength < 0)
         subLength = 0;
 

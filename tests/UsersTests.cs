@@ -44,6 +44,8 @@ namespace Security.Tests
       Assert.Equal(id, InovarMembership.GetPkUtilizador(user.UserName));
       Assert.Equal(0, InovarMembership.GetPkUtilizador("ninguem-" + Guid.NewGuid()));
       Assert.NotNull(InovarMembership.GetAllUsers()[user.UserName]);
+      var duplicate = Assert.Throws<MembershipCreateUserException>(() => InovarMembership.CreateUser(user.UserName, "Outra#2", null, "admin", "10.0.0.9"));
+      Assert.Equal(MembershipCreateStatus.DuplicateUserName, duplicate.StatusCode);
     }
 
     [Fact]

@@ -111,9 +111,9 @@ namespace MilaLia.Utilizadores.Utilizadores
       var srLog = new Logs.Service(UserLog, IPLog);
 
       MembershipCreateStatus status;
-      // The create status is not checked, so a failed creation leaves user null and the log line
-      // below throws.
       var user = I9Provider.CreateUser(login, password, email != null ? email : "", "", "", true, null, out status);
+      if (status != MembershipCreateStatus.Success)
+        throw new MembershipCreateUserException(status);
 
       srLog.SetLog(TiposLog.CriouUtilizador, $"UserName:{user.UserName}; ProviderUserKey:{user.ProviderUserKey}; EMail:{user.Email}");
       return user;
