@@ -9,7 +9,7 @@ using ServiceStack.Text;
 namespace MilaLia.Utilizadores.AuthHub
 {
     /// <summary>
-    ///     L3 cliente para o Auth.Hub
+    ///     Cliente para o Auth.Hub
     ///     usado para validar utilizadores LDAP
     /// </summary>
     public static class AuthHubClient
