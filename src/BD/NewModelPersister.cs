@@ -162,7 +162,7 @@ namespace MilaLia.Utilizadores.BD
             CreateDataStore();
             // A missing key returns default(T), which is null for classes; PasswordConfig callers
             // rely on that to write a default.
-            if (!Exists(key)) return (T)default(T);
+            if (!Exists(key)) return default(T);
 
             return Load<T>(key);
         }
@@ -176,7 +176,7 @@ namespace MilaLia.Utilizadores.BD
         {
             CreateDataStore();
             // A row not modified after fresherThan is treated as missing.
-            if (!Exists(key) || !IsFresherThan(key, fresherThan)) return (T)default(T);
+            if (!Exists(key) || !IsFresherThan(key, fresherThan)) return default(T);
 
             return Load<T>(key);
         }

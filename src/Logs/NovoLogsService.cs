@@ -76,9 +76,6 @@ namespace MilaLia.Utilizadores.Logs
         /// <param name="IP">IP do utilizador</param>
         public Service(string user, string IP)
         {
-            // This instance is never used; the table checks below are static.
-            var helper= new Helper();
-
             // The table is checked, and created if needed, on every instantiation, so each log
             // write costs an extra schema query.
             if (!Helper.VerificaExisteTabela(TableName))

@@ -149,8 +149,7 @@ WHERE UPPER(A.Nome) <> UPPER(@Aplicacao)
       try
       {
         // Returns 0 when there is no row or when the query fails.
-        var res = SQL.Q(BdItem.AirTrafficUtilizadores, sql, parId).FirstCell<int>(0);
-        return res;
+        return SQL.Q(BdItem.AirTrafficUtilizadores, sql, parId).FirstCell<int>(0);
       }
       catch
       {
